@@ -1,0 +1,10 @@
+namespace Eth
+{
+    public enum SocketTypes
+    {
+        /// <summary>
+        /// Values are 0, 1, 2 in declaration order.
+        /// </summary>
+        UDP_Socket, TCP_Client, TCP_Server
+    }
+}

@@ -5,6 +5,6 @@ namespace Eth
         /// <summary>
         /// Values are 0, 1, 2 in declaration order.
         /// </summary>
-        UDP_Socket, TCP_Client, TCP_Server
+        Socket_UDP, TCP_Client, TCP_Server
     }
 }

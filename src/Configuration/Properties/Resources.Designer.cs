@@ -84,7 +84,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Local port number is not allowed for TCP Client connection..
+        ///   Looks up a localized string similar to Local {0} port number {1} is not allowed: {2} already uses it..
         /// </summary>
         internal static string ERROR_LOCAL_PORT_NUMBER_NOT_ALLOWED {
             get {
@@ -93,7 +93,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Local port number is not allowed to TCP Server..
+        ///   Looks up a localized string similar to Local socket type {0} is not allowed: {2} already uses local {0} port {1}..
         /// </summary>
         internal static string ERROR_LOCAL_SOCKET_TYPE_NOT_ALLOWED {
             get {
@@ -102,7 +102,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Remote IP-address is not allowed for TCP Server..
+        ///   Looks up a localized string similar to Remote IP-address {0} is not allowed: {2} already connects to {0}:{1}..
         /// </summary>
         internal static string ERROR_REMOTE_IP_ADDRESS_NOT_ALLOWED {
             get {
@@ -111,7 +111,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Remote port number is not allowed only for TCP Server..
+        ///   Looks up a localized string similar to Remote port number {1} is not allowed: {2} already connects to {0}:{1}..
         /// </summary>
         internal static string ERROR_REMOTE_PORT_NUMBER_NOT_ALLOWED {
             get {
@@ -129,7 +129,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Duplicate socket settings: ethernet module already has same settings..
+        ///   Looks up a localized string similar to Duplicate socket settings: ethernet module {1} already has same settings as {0} (local {2} port {3})..
         /// </summary>
         internal static string ERROR_SYSTEM_DUPLICATE_LOCAL_SOCKET {
             get {
@@ -138,7 +138,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Duplicate TCP Client connection: ethernet module already has TCP Client to same server..
+        ///   Looks up a localized string similar to Duplicate TCP Client connection: ethernet module {1} already has TCP Client to same server as {0} ({2}:{3})..
         /// </summary>
         internal static string ERROR_SYSTEM_DUPLICATE_REMOTE_CONNECTION {
             get {
@@ -183,7 +183,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Maximum value with current settings is {0}..
+        ///   Looks up a localized string similar to Maximum value with current settings of {0} and {1} is {2}..
         /// </summary>
         internal static string HINT_MAXIMUM_VALUE_WITH_CURRENT_SETTINGS_IS {
             get {
@@ -192,7 +192,7 @@ namespace Eth.Configuration.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Minimum value with current settings is {0}..
+        ///   Looks up a localized string similar to Minimum value with current settings of {0} and {1} is {2}..
         /// </summary>
         internal static string HINT_MINIMUM_VALUE_WITH_CURRENT_SETTINGS_IS {
             get {

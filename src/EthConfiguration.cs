@@ -142,6 +142,7 @@ namespace Eth
         /// </summary>
         public void InitAfterUserCreate()
         {
+            VerifyConfiguration();
         }
 
         public void InitAfterLoad()

@@ -106,6 +106,7 @@ namespace Eth.Tests
         }
 
         [Theory]
+        [InlineData("create")]
         [InlineData("load")]
         [InlineData("init")]
         public void J7_VerificationMarksOwnErrorsAndClashingPairs(string entry)

@@ -86,7 +86,7 @@ namespace Eth
         /// status rather than stacking copies. An OK level leaves the node with no status for this
         /// ID.
         /// </summary>
-        public void AddStauts(IMalNode node)
+        public void AddStatus(IMalNode node)
         {
             if (node != null)
             {
@@ -279,8 +279,8 @@ namespace Eth
 
             // Summary statuses go on the configuration node. Each one stays OK and gets cleared
             // unless some pair raised it.
-            statusMessageHelperCollidingLocalPorts.AddStauts(malNode);
-            statusMessageHelperCollidingRemoteConnections.AddStauts(malNode);
+            statusMessageHelperCollidingLocalPorts.AddStatus(malNode);
+            statusMessageHelperCollidingRemoteConnections.AddStatus(malNode);
             
         }
 

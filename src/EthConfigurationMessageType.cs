@@ -2,7 +2,7 @@ using System;
 
 namespace Eth
 {
-    // index numbers of acual messages
+    // index numbers of actual messages
     internal enum EthConfigurationMessageType : UInt16
     {
         /// <summary>
@@ -11,7 +11,7 @@ namespace Eth
         DuplicateLocalSocket,
         DuplicateRemoteConnection,
         OwnConnectionSettingsInvalid,
-        OwnOwnProtocolSettingsInvalid,
+        OwnProtocolSettingsInvalid,
         LimitedProtocolHeaderLength,
         LimitedProtocolTrailerLength
     }

@@ -126,9 +126,9 @@ namespace Eth
             List<IMalNodeExtension> siblings;
             EthSystemBase sibling;
             SocketTypes socketType = SocketType;
-            UInt16 initalLocalPort = LocalPort;
+            UInt16 initialLocalPort = LocalPort;
             UInt32 remoteIPAddress = RemoteIPAddress;
-            UInt16 initalRemotePort = RemotePort;
+            UInt16 initialRemotePort = RemotePort;
             
             parent = malNode.MalConfiguration;
             if (parent != null)
@@ -161,11 +161,11 @@ namespace Eth
             }
             // If no free value is found, the port keeps its initial value and only a log error is
             // written.
-            UInt16 nextFreeLocalPort = initalLocalPort;
+            UInt16 nextFreeLocalPort = initialLocalPort;
             try
             {
-                nextFreeLocalPort = DetermineNextFreeUInt16(usedLocalPorts, initalLocalPort);
-                if (nextFreeLocalPort != initalLocalPort)
+                nextFreeLocalPort = DetermineNextFreeUInt16(usedLocalPorts, initialLocalPort);
+                if (nextFreeLocalPort != initialLocalPort)
                 {
                     LocalPort = nextFreeLocalPort;
                 }
@@ -183,11 +183,11 @@ namespace Eth
                 usedRemotePortsWithSameIPAddress.Add(nextFreeLocalPort);
             }
             
-            UInt16 nextFreeRemotePort = initalRemotePort;
+            UInt16 nextFreeRemotePort = initialRemotePort;
             try
             {
-                nextFreeRemotePort = DetermineNextFreeUInt16(usedRemotePortsWithSameIPAddress, initalRemotePort);
-                if (nextFreeRemotePort != initalRemotePort)
+                nextFreeRemotePort = DetermineNextFreeUInt16(usedRemotePortsWithSameIPAddress, initialRemotePort);
+                if (nextFreeRemotePort != initialRemotePort)
                 {
                     RemotePort = nextFreeRemotePort;
                 }
@@ -342,7 +342,7 @@ namespace Eth
             string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.SocketType = (SocketTypes)newData.Value;
-            strMessage = GetErrorStringWithClonflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_SOCKET_TYPE_NOT_ALLOWED);
+            strMessage = GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_SOCKET_TYPE_NOT_ALLOWED);
             return strMessage;
         }
 
@@ -351,7 +351,7 @@ namespace Eth
             string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.LocalPort = (UInt16)newData.Value;
-            strMessage = GetErrorStringWithClonflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_PORT_NUMBER_NOT_ALLOWED);
+            strMessage = GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_PORT_NUMBER_NOT_ALLOWED);
             return strMessage;
         }
 
@@ -360,7 +360,7 @@ namespace Eth
             string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.RemoteIPAddress = (UInt32)newData.Value;
-            strMessage = GetErrorStringWithClonflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_IP_ADDRESS_NOT_ALLOWED);
+            strMessage = GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_IP_ADDRESS_NOT_ALLOWED);
             return strMessage;
         }
 
@@ -369,7 +369,7 @@ namespace Eth
             string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.RemotePort = (UInt16)newData.Value;
-            strMessage = GetErrorStringWithClonflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_PORT_NUMBER_NOT_ALLOWED);
+            strMessage = GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_PORT_NUMBER_NOT_ALLOWED);
             return strMessage;
         }
 
@@ -437,12 +437,12 @@ namespace Eth
 
                 // UInt32 keeps header plus trailer plus 1 from wrapping. The hint is then capped
                 // at 65535.
-                UInt32 minValueforProtocolHeaderLength = (UInt32)this.ProtocolHeaderLength + (UInt32)this.ProtocolTrailerLength + 1;
-                if (minValueforProtocolHeaderLength > UInt16.MaxValue)
+                UInt32 minValueForDataPackageLengthMaximum = (UInt32)this.ProtocolHeaderLength + (UInt32)this.ProtocolTrailerLength + 1;
+                if (minValueForDataPackageLengthMaximum > UInt16.MaxValue)
                 {
-                    minValueforProtocolHeaderLength = UInt16.MaxValue;
+                    minValueForDataPackageLengthMaximum = UInt16.MaxValue;
                 }
-                hintMessage = string.Format(Resources.HINT_MINIMUM_VALUE_WITH_CURRENT_SETTINGS_IS, Resources.PARAMETER_NAME_HEADER_LENGHT, Resources.PARAMETER_NAME_TRAILER_LENGHT, minValueforProtocolHeaderLength);
+                hintMessage = string.Format(Resources.HINT_MINIMUM_VALUE_WITH_CURRENT_SETTINGS_IS, Resources.PARAMETER_NAME_HEADER_LENGHT, Resources.PARAMETER_NAME_TRAILER_LENGHT, minValueForDataPackageLengthMaximum);
                 strMessage += string.Format(" {0}", hintMessage);
             }
 
@@ -651,7 +651,7 @@ namespace Eth
         /// Own-setting errors take priority. The clash message is built only when Verify passes,
         /// and only the first clashing sibling is named.
         /// </summary>
-        string GetErrorStringWithClonflictingLocalSocket(ConnectionData settings, string format)
+        string GetErrorStringWithConflictingLocalSocket(ConnectionData settings, string format)
         {
             string message = string.Empty;
             message = settings.Verify();
@@ -659,7 +659,7 @@ namespace Eth
             {
                 string systemName;
                 string socketType;
-                EthSystemBase conflictingSystem = GetSystemWithClonflictingLocalSocket(settings);
+                EthSystemBase conflictingSystem = GetSystemWithConflictingLocalSocket(settings);
                 if (conflictingSystem != null)
                 {
                     systemName = conflictingSystem.MalNode.Name;
@@ -674,7 +674,7 @@ namespace Eth
         /// <summary>
         /// Returns the first other system of the same socket family using this local port, or null.
         /// </summary>
-        EthSystemBase GetSystemWithClonflictingLocalSocket(ConnectionData settings)
+        EthSystemBase GetSystemWithConflictingLocalSocket(ConnectionData settings)
         {
             EthSystemBase conflicting = null;
             IMalConfiguration malConfig = malNode.MalConfiguration;
@@ -706,7 +706,7 @@ namespace Eth
             return conflicting;
         }
 
-        string GetErrorStringWithClonflictingRemoteSocket(ConnectionData settings, string format)
+        string GetErrorStringWithConflictingRemoteSocket(ConnectionData settings, string format)
         {
             string message = string.Empty;
             message = settings.Verify();
@@ -714,7 +714,7 @@ namespace Eth
             {
                 string systemName;
                 string ipAddress;
-                EthSystemBase conflictingSystem = GetSystemWithClonflictingRemoteSocket(settings);
+                EthSystemBase conflictingSystem = GetSystemWithConflictingRemoteSocket(settings);
                 if (conflictingSystem != null)
                 {
                     systemName = conflictingSystem.MalNode.Name;
@@ -730,7 +730,7 @@ namespace Eth
         /// Returns the first other system of the same socket family with the same remote IP and
         /// port, or null.
         /// </summary>
-        EthSystemBase GetSystemWithClonflictingRemoteSocket(ConnectionData settings)
+        EthSystemBase GetSystemWithConflictingRemoteSocket(ConnectionData settings)
         {
             EthSystemBase conflicting = null;
             IMalConfiguration malConfig = malNode.MalConfiguration;

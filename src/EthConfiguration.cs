@@ -225,8 +225,8 @@ namespace Eth
             // AppendStatus switches on them to pick the message.
             List<ConnectionData> systems = new List<ConnectionData>();
             StatusType errorStatus = StatusType.Status_OK;
-            StatusMessageHelper statusMessageHelperCollidingLocalPorts = new StatusMessageHelper(0, string.Format(Resources.ERROR_CONFIGURATION_DUPLICATE_LOCAL_SOCKET));
-            StatusMessageHelper statusMessageHelperCollidingRemoteConnections = new StatusMessageHelper(1, string.Format(Resources.ERROR_CONFIGURATION_DUPLICATE_REMOTE_CONNECTION));
+            StatusMessageHelper statusMessageHelperCollidingLocalPorts = new StatusMessageHelper((UInt16)EthConfigurationMessageType.DuplicateLocalSocket, string.Format(Resources.ERROR_CONFIGURATION_DUPLICATE_LOCAL_SOCKET));
+            StatusMessageHelper statusMessageHelperCollidingRemoteConnections = new StatusMessageHelper((UInt16)EthConfigurationMessageType.DuplicateRemoteConnection, string.Format(Resources.ERROR_CONFIGURATION_DUPLICATE_REMOTE_CONNECTION));
 
             // The cast throws if a child is not an EthSystemBase. Each system's own check clears
             // status IDs 0 to 5 first, so pair statuses from the previous run disappear before
@@ -301,13 +301,13 @@ namespace Eth
             // Both systems share a socket family by this point, so systemI's type names the pair's
             // type.
             socketType = systemI.SocketType == SocketTypes.Socket_UDP ? "UDP" : "TCP";
-            switch (statusID)
+            switch ((EthConfigurationMessageType)statusID)
             {
-                case 0:
+                case EthConfigurationMessageType.DuplicateLocalSocket:
                     messageI = string.Format(Resources.ERROR_SYSTEM_DUPLICATE_LOCAL_SOCKET, nodeI.Name, nodeJ.Name, socketType, systemI.LocalPort);
                     messageJ = string.Format(Resources.ERROR_SYSTEM_DUPLICATE_LOCAL_SOCKET, nodeJ.Name, nodeI.Name, socketType, systemI.LocalPort);
                     break;
-                case 1:
+                case EthConfigurationMessageType.DuplicateRemoteConnection:
                     messageI = string.Format(Resources.ERROR_SYSTEM_DUPLICATE_REMOTE_CONNECTION, nodeI.Name, nodeJ.Name, systemI.System.remoteIPAddressString, systemI.RemotePort);
                     messageJ = string.Format(Resources.ERROR_SYSTEM_DUPLICATE_REMOTE_CONNECTION, nodeJ.Name, nodeI.Name, systemI.System.remoteIPAddressString, systemI.RemotePort);
                     break;

@@ -383,7 +383,7 @@ namespace Eth
         {
             string strMessage = string.Empty;
 
-            int maximumValue = 65535;
+            int maximumValue = UInt16.MaxValue;
             int parmFutureHeaderLength = (int)this.ProtocolHeaderLength;
             int parmFutureTrailerLength = (int)this.ProtocolTrailerLength;
 
@@ -404,7 +404,7 @@ namespace Eth
                 }
                 this.ProtocolTrailerLength = (UInt16)parmFutureTrailerLength;
                 strMessage = string.Format(Resources.WARNING_LIMIT_VARIABLE_TO_VALUE, Resources.PARAMETER_NAME_TRAILER_LENGHT, parmFutureTrailerLength);
-                MalNode.AddStatusWarning(5, strMessage);
+                MalNode.AddStatusWarning((UInt16)EthConfigurationMessageType.LimitedProtocolTrailerLength, strMessage);
             }
 
             if (overheadExcess > 0 && parmFutureHeaderLength > 0)
@@ -420,7 +420,7 @@ namespace Eth
                 }
                 this.ProtocolHeaderLength = (UInt16)parmFutureHeaderLength;
                 strMessage = string.Format(Resources.WARNING_LIMIT_VARIABLE_TO_VALUE, Resources.PARAMETER_NAME_HEADER_LENGHT, parmFutureHeaderLength);
-                MalNode.AddStatusWarning(4, strMessage);
+                MalNode.AddStatusWarning((UInt16)EthConfigurationMessageType.LimitedProtocolHeaderLength, strMessage);
             }
         }
 
@@ -508,12 +508,12 @@ namespace Eth
         /// </summary>
         void RemoveVerificationStatus()
         {
-            MalNode.RemoveStatus(0);
-            MalNode.RemoveStatus(1);
-            MalNode.RemoveStatus(2);
-            MalNode.RemoveStatus(3);
-            MalNode.RemoveStatus(5);
-            MalNode.RemoveStatus(4);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.DuplicateLocalSocket);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.DuplicateRemoteConnection);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.OwnConnectionSettingsInvalid);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.OwnProtocolSettingsInvalid);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.LimitedProtocolTrailerLength);
+            MalNode.RemoveStatus((UInt16)EthConfigurationMessageType.LimitedProtocolHeaderLength);
         }
 
         /// <summary>
@@ -530,7 +530,7 @@ namespace Eth
         string VerifyOwnConnectionSettings()
         {
             string message;
-            UInt16 statusID = 2;
+            UInt16 statusID = (UInt16)EthConfigurationMessageType.OwnConnectionSettingsInvalid;
             ConnectionData currentSettings = new ConnectionData(this);
             message = currentSettings.Verify();
 
@@ -551,7 +551,7 @@ namespace Eth
         string VerifyOwnProtocolSettings()
         {
             string message;
-            UInt16 statusID = 3;
+            UInt16 statusID = (UInt16)EthConfigurationMessageType.OwnProtocolSettingsInvalid;
             GeneralProtocolData currentSettings = new GeneralProtocolData(this);
             message = currentSettings.Verify();
 

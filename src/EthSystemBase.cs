@@ -247,12 +247,7 @@ namespace Eth
         {
             get
             {
-                string ipString;
-
-                UInt32 ip = RemoteIPAddress;
-                ipString=Tools.ToIPAddressString(ip);
-
-                return ipString;
+                return Tools.ToIPAddressString(RemoteIPAddress);
             }
         }
 
@@ -339,38 +334,30 @@ namespace Eth
 
         public string LocalSocketTypeValidationEx(MalParameterData newData)
         {
-            string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.SocketType = (SocketTypes)newData.Value;
-            strMessage = GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_SOCKET_TYPE_NOT_ALLOWED);
-            return strMessage;
+            return GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_SOCKET_TYPE_NOT_ALLOWED);
         }
 
         public string LocalPortValidationEx(MalParameterData newData)
         {
-            string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.LocalPort = (UInt16)newData.Value;
-            strMessage = GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_PORT_NUMBER_NOT_ALLOWED);
-            return strMessage;
+            return GetErrorStringWithConflictingLocalSocket(newSettings, Resources.ERROR_LOCAL_PORT_NUMBER_NOT_ALLOWED);
         }
 
         public string RemoteIPAddressValidationEx(MalParameterData newData)
         {
-            string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.RemoteIPAddress = (UInt32)newData.Value;
-            strMessage = GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_IP_ADDRESS_NOT_ALLOWED);
-            return strMessage;
+            return GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_IP_ADDRESS_NOT_ALLOWED);
         }
 
         public string RemotePortValidationEx(MalParameterData newData)
         {
-            string strMessage;
             ConnectionData newSettings = new ConnectionData(this);
             newSettings.RemotePort = (UInt16)newData.Value;
-            strMessage = GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_PORT_NUMBER_NOT_ALLOWED);
-            return strMessage;
+            return GetErrorStringWithConflictingRemoteSocket(newSettings, Resources.ERROR_REMOTE_PORT_NUMBER_NOT_ALLOWED);
         }
 
         /// <summary>
@@ -384,8 +371,8 @@ namespace Eth
             string strMessage = string.Empty;
 
             int maximumValue = UInt16.MaxValue;
-            int parmFutureHeaderLength = (int)this.ProtocolHeaderLength;
-            int parmFutureTrailerLength = (int)this.ProtocolTrailerLength;
+            int parmFutureHeaderLength = this.ProtocolHeaderLength;
+            int parmFutureTrailerLength = this.ProtocolTrailerLength;
 
             // Uses int so the sum of two UInt16 values cannot wrap.
             int overheadExcess = parmFutureHeaderLength + parmFutureTrailerLength + 1 - maximumValue;
@@ -461,7 +448,7 @@ namespace Eth
                 string hintMessage;
 
                 // The hint is clamped at 0 when the current maximum leaves no room for any header.
-                Int32 maxValueforProtocolHeaderLength = (Int32)this.DataPackageLengthMaximum - this.ProtocolTrailerLength - 1;
+                Int32 maxValueforProtocolHeaderLength = this.DataPackageLengthMaximum - this.ProtocolTrailerLength - 1;
                 if (maxValueforProtocolHeaderLength < 0)
                 {
                     maxValueforProtocolHeaderLength = 0;
@@ -484,7 +471,7 @@ namespace Eth
             {
                 string hintMessage;
 
-                Int32 maxValueforProtocolTrailerLength = (Int32)DataPackageLengthMaximum - (Int32)this.ProtocolHeaderLength - 1;
+                Int32 maxValueforProtocolTrailerLength = DataPackageLengthMaximum - this.ProtocolHeaderLength - 1;
                 if (maxValueforProtocolTrailerLength < 0)
                 {
                     maxValueforProtocolTrailerLength = 0;
@@ -653,8 +640,7 @@ namespace Eth
         /// </summary>
         string GetErrorStringWithConflictingLocalSocket(ConnectionData settings, string format)
         {
-            string message = string.Empty;
-            message = settings.Verify();
+            string message = settings.Verify();
             if (string.IsNullOrEmpty(message))
             {
                 string systemName;
@@ -708,8 +694,7 @@ namespace Eth
 
         string GetErrorStringWithConflictingRemoteSocket(ConnectionData settings, string format)
         {
-            string message = string.Empty;
-            message = settings.Verify();
+            string message = settings.Verify();
             if (string.IsNullOrEmpty(message))
             {
                 string systemName;

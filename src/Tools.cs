@@ -13,12 +13,10 @@ namespace Eth
                 if (ixCounter > 0) IPAddress = IPAddress >> 8;
                 // Takes the lowest byte after each shift, so index 0 holds the last octet;
                 // 0xC0A80001 gives bytes 1,0,168,192.
-                axIPAddress[ixCounter] = ((Byte)(IPAddress & (UInt32)(0xff)));
+                axIPAddress[ixCounter] = (Byte)(IPAddress & 0xff);
             }
 
-            // string
-            String xString = string.Format("{3}.{2}.{1}.{0}", axIPAddress[0], axIPAddress[1], axIPAddress[2], axIPAddress[3]);
-            return xString;
+            return string.Format("{3}.{2}.{1}.{0}", axIPAddress[0], axIPAddress[1], axIPAddress[2], axIPAddress[3]);
         }
     }
 }

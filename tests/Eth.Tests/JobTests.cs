@@ -8,7 +8,7 @@ using Xunit;
 namespace Eth.Tests
 {
     /// <summary>
-    /// One test for each job in shared/jobs.md, through the example's host joining.
+    /// One test for each job of the plug-in, through the example's host joining.
     /// </summary>
     public class JobTests
     {
@@ -27,7 +27,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J1_AddedSystemMovesItsPortsOffSameFamilySiblings()
+        public void AddedSystemMovesItsPortsOffSameFamilySiblings()
         {
             EthSystemBase onLocalhost = host.CreateSystem("EthSystemBinaryInput", "A", true);
             onLocalhost.RemoteIPAddress = 0x7F000001;
@@ -41,7 +41,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J2_AKProtocolInputPresetsAndLocksHeaderAndTrailer()
+        public void AKProtocolInputPresetsAndLocksHeaderAndTrailer()
         {
             EthSystemBase ak = host.AddSystem("EthSystemAKProtocolInput", "AK", true);
 
@@ -52,7 +52,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J3_MahaMetPresetsLengthsAndHidesTheGeneralSettingsTab()
+        public void MahaMetPresetsLengthsAndHidesTheGeneralSettingsTab()
         {
             EthSystemBase maha = host.AddSystem("EthSystemMahaMet6_2", "Maha", true);
 
@@ -62,7 +62,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J4_LocalSocketTypeAndPortAreCheckedAgainstSiblings()
+        public void LocalSocketTypeAndPortAreCheckedAgainstSiblings()
         {
             host.AddSystem("EthSystemBinaryInput", "A", true);
             host.AddSystem("EthSystemBinaryInput", "B", true);
@@ -76,7 +76,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J5_RemoteIPAddressAndPortAreCheckedByOwnRulesThenAgainstSiblings()
+        public void RemoteIPAddressAndPortAreCheckedByOwnRulesThenAgainstSiblings()
         {
             host.AddSystem("EthSystemBinaryInput", "A", true);
             host.AddSystem("EthSystemPlainASCIIOutput", "B", true);
@@ -93,7 +93,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J6_LengthsAreCheckedWithAHintOfTheValueThatWouldPass()
+        public void LengthsAreCheckedWithAHintOfTheValueThatWouldPass()
         {
             host.AddSystem("EthSystemBinaryInput", "A", true);
 
@@ -109,7 +109,7 @@ namespace Eth.Tests
         [InlineData("create")]
         [InlineData("load")]
         [InlineData("init")]
-        public void J7_VerificationMarksOwnErrorsAndClashingPairs(string entry)
+        public void VerificationMarksOwnErrorsAndClashingPairs(string entry)
         {
             EthSystemBase a = host.CreateSystem("EthSystemBinaryInput", "A", true);
             EthSystemBase b = host.CreateSystem("EthSystemBinaryInput", "B", true);
@@ -141,7 +141,7 @@ namespace Eth.Tests
         }
 
         [Fact]
-        public void J8_RemoteIPAddressIsShownDottedAndLengthsAreEditable()
+        public void RemoteIPAddressIsShownDottedAndLengthsAreEditable()
         {
             EthSystemBase a = host.AddSystem("EthSystemBinaryInput", "A", true);
             host.Propose("A", "remoteIPAddress", "10.1.2.3");
